@@ -7,7 +7,7 @@ namespace Make_FCFH_User.Tests
 {
     public class ProgramTests
     {
-        const string ADMIN = "corp\\admin P@ssw0rd\n";
+        const string ADMIN = "corp\\admin P@ssw0rd";
 
         // The device file of host amt1, in a new folder for each test
         string device;
@@ -59,8 +59,9 @@ namespace Make_FCFH_User.Tests
             Assert.Equal(0, code);
             Assert.Contains("Create digest user completed successfully.",
                 output);
-            Assert.Equal(ADMIN + "FCFH Fcfh-Pass2 General_Info,Hardware_Asset " +
-                "NetworkAccessPermission\n", File.ReadAllText(device));
+            Assert.Equal(new[] { ADMIN, "FCFH Fcfh-Pass2 " +
+                "General_Info,Hardware_Asset NetworkAccessPermission" },
+                File.ReadAllLines(device));
         }
 
         [Fact]
